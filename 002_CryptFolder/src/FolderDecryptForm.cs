@@ -845,7 +845,7 @@ namespace CryptFolder
                 string name = item.Text;
                 // Index 5 is the Path column set last in EntryToItem.
                 string folderPath = item.SubItems[5].Text;
-                selectedFiles.Add(folderPath + @"\" + name);
+                selectedFiles.Add(Path.Combine(folderPath, name));
             }
             Cursor oldCursor = this.Cursor;
             try
@@ -894,8 +894,8 @@ namespace CryptFolder
         protected ListViewItem EntryToItem(ZipEntry entry)
         {
             string name = Path.GetFileName(entry.Name);
-            // For an entry at the archive root this is an empty string, so ExtractFiles builds a
-            // name like "\file.txt".
+            // For an entry at the archive root this is an empty string, so ExtractFiles looks up
+            // the bare name.
             string folderPath = Path.GetDirectoryName(entry.Name);
             ListViewItem item = new ListViewItem(name, 0);
             item.SubItems.Add(entry.DateTime.ToShortDateString());

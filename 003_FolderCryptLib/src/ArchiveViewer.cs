@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using SolidArchive.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace FolderCryptLib
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using LLCryptoLib;
-using SolidArchive.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace FolderCryptLib
 {

@@ -116,8 +116,8 @@ namespace FolderCryptLib
 
                 // Set the eWebClient
                 string exeLocation = System.IO.Path.GetDirectoryName(System.Reflection.
-                    Assembly.GetExecutingAssembly().CodeBase);
-                string mip = Path.Combine(exeLocation.Substring(6), "eWebClient.dll");
+                    Assembly.GetExecutingAssembly().Location);
+                string mip = Path.Combine(exeLocation, "eWebClient.dll");
 
                 // Start the routine
                 LiveRoutine lr = new LiveRoutine(ls, mip);
@@ -159,7 +159,7 @@ namespace FolderCryptLib
 		{
 			get 
 			{
-				LiteSettings ls = new LiteSettings(GarreZaApplication.FullApplication);
+				LiteSettings ls = new LiteSettings(GarreZaApplication.FOLDERCRYPT);
 
 				// Set the settings
 				// Web Store

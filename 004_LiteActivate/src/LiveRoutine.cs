@@ -199,11 +199,9 @@ namespace LiteActivate
 
             // Save the log next to the assembly
             FileManager fm = FileManager.Reference;
-            // CodeBase is a URI, so the directory comes out as "file:\C:\App". Substring(6) drops
-            // the six-character "file:\" prefix and leaves "C:\App".
-            string movedDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
+            string movedDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // Saved on every outcome, unlike PCheck, which writes its log only on failure.
-            fm.SaveFile(System.IO.Path.Combine(movedDir.Substring(6), "activation.log"), sb.ToString());
+            fm.SaveFile(System.IO.Path.Combine(movedDir, "activation.log"), sb.ToString());
 
             return retValue;
         }
@@ -324,9 +322,8 @@ namespace LiteActivate
             {
                 // Save the log next to the assembly
                 FileManager fm = FileManager.Reference;
-                string movedDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
-                // Strips the same "file:\" prefix as ManualActivation.
-                fm.SaveFile(Path.Combine(movedDir.Substring(6), "activation.log"), sb.ToString(), true);
+                string movedDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                fm.SaveFile(Path.Combine(movedDir, "activation.log"), sb.ToString(), true);
             }
             return retValue;
         }

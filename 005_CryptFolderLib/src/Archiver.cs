@@ -108,6 +108,7 @@ namespace CryptFolderLib
 			nrFiles = 0;
 			ZipOutputStream retVal = null;
 			retVal = new ZipOutputStream(File.Create(archivename));
+			retVal.NameTransform = null;
 			retVal.SetLevel(compressionLevel);
 			return retVal;
 		}
@@ -278,7 +279,7 @@ namespace CryptFolderLib
 			try
 			{
 				ZipInputStream s = new ZipInputStream(File.OpenRead(archivepath));
-				if (s.Length == 0)
+				if (new FileInfo(archivepath).Length == 0)
 					retVal = false;
 				s.Close();
 			}

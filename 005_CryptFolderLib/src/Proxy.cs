@@ -212,7 +212,7 @@ namespace CryptFolderLib
         /// <param name="sourceFolder">The folder to be compressed</param>
         /// <param name="cbp">Progress meter</param>
         /// <param name="recurseSubdirs">Whether to process recursively</param>
-        /// <returns>Size of the solid archive in KB, -1 on failure</returns>
+        /// <returns>Size of the solid archive in KB (at least 1), -1 on failure</returns>
 		protected int CreateSolidArchive(string sourceFolder, CallBackPoint cbp, bool recurseSubdirs)
 		{
 			int size = -1;
@@ -231,7 +231,7 @@ namespace CryptFolderLib
 
 				FileInfo fi = new FileInfo(archiveName);
 				if (fi.Exists)
-					size = (int)(fi.Length/1024);
+					size = (int)Math.Max(1, fi.Length/1024);
 			}
 			catch
 			{
