@@ -50,8 +50,9 @@ namespace FolderCryptLib
 
                         // The callback receives a running count that starts at 1, since nrFiles is
                         // reset to zero in CreateEmptyArchive.
+                        ++nrFiles;
                         if (callback != null)
-                            callback(++nrFiles, null);
+                            callback(nrFiles, null);
 
                         ZipEntry entry = new ZipEntry(entryName);
 

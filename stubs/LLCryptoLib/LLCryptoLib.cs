@@ -2,6 +2,7 @@
 // FolderCryptLib and LiteActivate call, doing the real work through System.Security.Cryptography.
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 
 namespace LLCryptoLib
@@ -67,12 +68,14 @@ namespace LLCryptoLib.Crypto
     }
 
     /// <summary>
-    /// Encrypts and decrypts whole files. The output starts with a random salt from which the
-    /// key and IV are derived together with the password.
+    /// Encrypts and decrypts whole files. The output starts with a random salt, from which the
+    /// key and IV are derived together with the password, and a check value that tells a wrong
+    /// password.
     /// </summary>
     public sealed class StreamCrypter
     {
         private const int SALT_LEN = 16;
+        private const int CHECK_LEN = 8;
         private const int ITERATIONS = 10000;
         private readonly IStreamAlgorithm algorithm;
         private string password;
@@ -107,23 +110,34 @@ namespace LLCryptoLib.Crypto
                 using (FileStream input = File.OpenRead(inPath))
                 using (FileStream output = File.Create(outPath))
                 {
-                    byte[] salt = new byte[SALT_LEN];
+                    byte[] header = new byte[SALT_LEN + CHECK_LEN];
                     if (encrypt)
                     {
                         using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
                         {
-                            rng.GetBytes(salt);
+                            rng.GetBytes(header);
                         }
-                        output.Write(salt, 0, SALT_LEN);
                     }
-                    else if (input.Read(salt, 0, SALT_LEN) != SALT_LEN)
+                    else if (input.Read(header, 0, header.Length) != header.Length)
                     {
                         throw new LLCryptoLibException("Not an encrypted file: " + inPath);
                     }
+                    byte[] salt = new byte[SALT_LEN];
+                    Array.Copy(header, salt, SALT_LEN);
                     using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(password, salt, ITERATIONS))
                     {
                         sa.Key = kdf.GetBytes(sa.KeySize / 8);
                         sa.IV = kdf.GetBytes(sa.BlockSize / 8);
+                        byte[] check = kdf.GetBytes(CHECK_LEN);
+                        if (encrypt)
+                        {
+                            Array.Copy(check, 0, header, SALT_LEN, CHECK_LEN);
+                            output.Write(header, 0, header.Length);
+                        }
+                        else if (!check.SequenceEqual(header.Skip(SALT_LEN)))
+                        {
+                            throw new CryptographicException("Wrong password.");
+                        }
                     }
                     ICryptoTransform transform = encrypt ? sa.CreateEncryptor() : sa.CreateDecryptor();
                     using (CryptoStream cs = new CryptoStream(output, transform, CryptoStreamMode.Write))

@@ -114,11 +114,13 @@ namespace LiteLock
             Button register = new Button();
             register.Text = "&Register...";
             register.Location = new Point(232, 135);
+            register.TabIndex = 1;
             register.Click += new EventHandler(register_Click);
             Button ok = new Button();
             ok.Text = "OK";
             ok.Location = new Point(333, 135);
             ok.DialogResult = DialogResult.OK;
+            ok.TabIndex = 0;
             AcceptButton = ok;
             Controls.AddRange(new Control[] { label, register, ok });
         }
@@ -127,8 +129,10 @@ namespace LiteLock
 
         private void register_Click(object sender, EventArgs e)
         {
-            RegisterForm form = new RegisterForm(app);
-            UserRegisteredNow = form.ShowDialog(this) == DialogResult.OK;
+            using (RegisterForm form = new RegisterForm(app))
+            {
+                UserRegisteredNow = form.ShowDialog(this) == DialogResult.OK;
+            }
         }
     }
 
