@@ -27,7 +27,6 @@ namespace LLCryptoLib.Crypto
     /// </summary>
     public interface IStreamAlgorithm
     {
-        SymmetricAlgorithm CreateAlgorithm();
     }
 
     internal sealed class NamedStreamAlgorithm : IStreamAlgorithm
@@ -39,7 +38,7 @@ namespace LLCryptoLib.Crypto
             this.name = name;
         }
 
-        public SymmetricAlgorithm CreateAlgorithm()
+        internal SymmetricAlgorithm CreateAlgorithm()
         {
             return SymmetricAlgorithm.Create(name);
         }
@@ -77,7 +76,7 @@ namespace LLCryptoLib.Crypto
         private const int SALT_LEN = 16;
         private const int CHECK_LEN = 8;
         private const int ITERATIONS = 10000;
-        private readonly IStreamAlgorithm algorithm;
+        private readonly NamedStreamAlgorithm algorithm;
         private string password;
 
         public StreamCrypter(IStreamAlgorithm algorithm)
@@ -86,7 +85,7 @@ namespace LLCryptoLib.Crypto
             {
                 throw new ArgumentNullException("algorithm");
             }
-            this.algorithm = algorithm;
+            this.algorithm = (NamedStreamAlgorithm)algorithm;
         }
 
         public void GenerateKeys(string password)
