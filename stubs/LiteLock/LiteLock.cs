@@ -35,6 +35,7 @@ namespace LiteLock
     {
         private const int TRIAL_DAYS = 14;
         private const string FIRST_RUN = "FirstRunDate";
+        private const string DATE_FORMAT = "yyyy-MM-dd";
         private readonly string key;
 
         public Lock(string key)
@@ -51,13 +52,13 @@ namespace LiteLock
         {
             get
             {
-                object stored = Registry.CurrentUser.CreateSubKey(key).GetValue(FIRST_RUN);
+                string stored = StoredFirstRun;
                 DateTime firstRun;
                 if (stored == null)
                 {
                     return RegistrationState.FirstRun;
                 }
-                if (!DateTime.TryParseExact(stored.ToString(), "yyyy-MM-dd", CultureInfo.InvariantCulture,
+                if (!DateTime.TryParseExact(stored, DATE_FORMAT, CultureInfo.InvariantCulture,
                     DateTimeStyles.None, out firstRun) || firstRun > DateTime.Today)
                 {
                     return RegistrationState.NoChance;
@@ -68,7 +69,10 @@ namespace LiteLock
 
         public void SaveFirstRunDate()
         {
-            Registry.CurrentUser.CreateSubKey(key).SetValue(FIRST_RUN, DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(key))
+            {
+                rk.SetValue(FIRST_RUN, DateTime.Today.ToString(DATE_FORMAT, CultureInfo.InvariantCulture));
+            }
         }
 
         /// <summary>
@@ -78,9 +82,20 @@ namespace LiteLock
         {
             get
             {
-                DateTime firstRun = DateTime.ParseExact((string)Registry.CurrentUser.CreateSubKey(key).GetValue(FIRST_RUN),
-                    "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                DateTime firstRun = DateTime.ParseExact(StoredFirstRun, DATE_FORMAT, CultureInfo.InvariantCulture);
                 return (short)((DateTime.Today - firstRun).Days + 1);
+            }
+        }
+
+        private string StoredFirstRun
+        {
+            get
+            {
+                using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(key))
+                {
+                    object stored = rk.GetValue(FIRST_RUN);
+                    return stored == null ? null : stored.ToString();
+                }
             }
         }
 
