@@ -41,6 +41,7 @@ namespace Tests
                 CryptFiler filer = CryptFilerFactory.CreateFiler();
                 ArchiveInfo locked = Lock(filer, box, "secret pass");
                 Assert.False(Directory.Exists(box.Folder));
+                Assert.DoesNotContain("secret pass", locked.ToString());
                 Assert.Equal("AES;3;Folder;" + box.Root, filer.GetMetadata(locked.FullName).ToString());
 
                 ArchiveInfo archive = Opened(locked.FullName, "secret pass");
@@ -93,6 +94,9 @@ namespace Tests
             Assert.Equal("/data", read.InitialDirectory);
             Assert.Equal(5, read.CompressionLevel);
 
+            info.InitialDirectory = "Unknown";
+            Assert.Equal(5, new CryptFileInfo(info.ToString()).CompressionLevel);
+
             Assert.False(new CryptFileInfo("AES;3").IsValid);
             Assert.False(new CryptFileInfo("NoSuchAlgorithm;3;File").IsValid);
         }
@@ -127,6 +131,93 @@ namespace Tests
                 archive.TempFilename = archive.FullName;
                 Assert.False(filer.ExtractFromSolidArchive(archive, null));
                 Assert.False(File.Exists(Path.Combine(box.Root, "escaped.txt")));
+            }
+        }
+
+        [Fact]
+        public void AFileThatCannotBeReadFailsTheLockAndKeepsTheFolder()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                string[] before = Sandbox.Snapshot(box.Folder);
+                using (File.Open(Path.Combine(box.Folder, "b.bin"), FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    foreach (bool recurse in new[] { true, false })
+                    {
+                        CryptFiler filer = CryptFilerFactory.CreateFiler();
+                        ArchiveInfo archive = new ArchiveInfo(box.Root, box.Folder, true);
+                        archive.Password = "secret pass";
+                        archive.Metadata.Algorithm = StreamAlgorithmFactory.Create("AES");
+                        archive.Recurse = recurse;
+                        archive.DeleteOriginal = true;
+                        Assert.False(filer.EncryptFolder(archive, null));
+                        Assert.NotEmpty(filer.ErrorMessage);
+                    }
+                }
+                Assert.Equal(before, Sandbox.Snapshot(box.Folder));
+            }
+        }
+
+        [Fact]
+        public void ANonRecursiveLockShredsTheFilesItHoldsAndKeepsTheSubfolders()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                string[] before = Sandbox.Snapshot(box.Folder);
+                CryptFiler filer = CryptFilerFactory.CreateFiler();
+                ArchiveInfo archive = new ArchiveInfo(box.Root, box.Folder, true);
+                archive.Password = "secret pass";
+                archive.Metadata.Algorithm = StreamAlgorithmFactory.Create("AES");
+                archive.Shredding = AvailableShred.Ruthless;
+                archive.DeleteOriginal = true;
+                Assert.True(filer.EncryptFolder(archive, null), filer.ErrorMessage);
+                Assert.Equal(new[] { "/sub/c.txt=" + Convert.ToBase64String(File.ReadAllBytes(Path.Combine(box.Folder, "sub", "c.txt"))) },
+                    Sandbox.Snapshot(box.Folder));
+
+                ArchiveInfo opened = Opened(archive.FullName, "secret pass");
+                Assert.NotNull(filer.DecryptFolder(opened, null));
+                Assert.True(filer.ExtractFromSolidArchive(opened, null), filer.ErrorMessage);
+                Assert.Equal(before, Sandbox.Snapshot(box.Folder));
+            }
+        }
+
+        [Fact]
+        public void DirectoryEntriesAreExtractedAndADamagedEntryFailsTheExtraction()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                CryptFiler filer = CryptFilerFactory.CreateFiler();
+                ArchiveInfo archive = Opened(Path.Combine(box.Root, "made.crypt"), "x");
+                string temp = Filer.BuildTempDirPath(archive.FullName);
+                Func<string[], byte[]> zipOf = names =>
+                {
+                    using (ZipOutputStream zip = new ZipOutputStream(File.Create(temp)))
+                        foreach (string name in names)
+                        {
+                            zip.PutNextEntry(new ZipEntry(name) { CompressionMethod = CompressionMethod.Stored });
+                            byte[] data = System.Text.Encoding.ASCII.GetBytes("data of " + name);
+                            zip.Write(data, 0, data.Length);
+                        }
+                    return File.ReadAllBytes(temp);
+                };
+
+                zipOf(new[] { "dir/", "dir/d.txt" });
+                archive.TempFilename = archive.FullName;
+                Assert.True(filer.ExtractFromSolidArchive(archive, null), filer.ErrorMessage);
+                Assert.Equal("data of dir/d.txt", File.ReadAllText(Path.Combine(box.Root, "made", "dir", "d.txt")));
+
+                byte[] bytes = zipOf(new[] { "e.txt", "f.txt" });
+                bytes[System.Text.Encoding.ASCII.GetString(bytes).IndexOf("data of e.txt")]++;
+                File.WriteAllBytes(temp, bytes);
+                archive.TempFilename = archive.FullName;
+                Assert.False(filer.ExtractFromSolidArchive(archive, null));
+
+                bytes = zipOf(new[] { "e.txt", "f.txt" });
+                int second = Enumerable.Range(1, bytes.Length - 4).First(i => bytes[i] == 'P' && bytes[i + 1] == 'K' && bytes[i + 2] == 3);
+                bytes[second + 6] ^= 0xFF;
+                File.WriteAllBytes(temp, bytes);
+                archive.TempFilename = archive.FullName;
+                Assert.False(filer.ExtractFromSolidArchive(archive, null));
             }
         }
 

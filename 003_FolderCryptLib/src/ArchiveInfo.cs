@@ -217,7 +217,7 @@ namespace FolderCryptLib
 		public override string ToString()
 		{
 			return "ArchiveInfo: " + Name + 
-				" [PWD=" + Password + 
+				" [PWD=" + (Password == null ? "" : "*****") + 
 				"] [RECURSE=" + Recurse + 
 				"] [SHRED=" + shredMethod +
 				"] [SOURCE=" + SourcePath +

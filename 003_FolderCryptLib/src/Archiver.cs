@@ -72,10 +72,13 @@ namespace FolderCryptLib
                             long totalSize = inputFile.Length;
                             {
                                 // The loop stops once the length read at open time has been
-                                // copied, so it ends even if the file grows while being copied.
+                                // copied, so it ends even if the file grows while being copied,
+                                // or at its end if it shrinks.
                                 while (inputCount < totalSize)
                                 {
                                     bytesRead = inputFile.Read(buffer, 0, 4096);
+                                    if (bytesRead == 0)
+                                        break;
                                     zfs.Write(buffer, 0, bytesRead);
                                     inputCount = inputCount + bytesRead;
                                 }
@@ -93,9 +96,8 @@ namespace FolderCryptLib
         }
 
         /// <summary>
-        /// Errors from creating or filling the archive are swallowed here. If CreateEmptyArchive
-        /// throws, CloseArchive receives null and throws ArgumentNullException out of the finally
-        /// block.
+        /// An error from creating or filling the archive is kept as LastError and thrown on to the
+        /// caller; an archive that was created is closed first.
         /// </summary>
         internal void SaveIntoArchive(string archivename, string pathname,
             CallbackPoint callback, int compressionLevel)
@@ -107,12 +109,15 @@ namespace FolderCryptLib
                 zipOutStream = CreateEmptyArchive(archivename, compressionLevel);
                 AppendDirToArchive(zipOutStream, pathname, callback, pathname);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                errorMessage = e.Message;
+                throw;
             }
             finally
             {
-                CloseArchive(zipOutStream);
+                if (zipOutStream != null)
+                    CloseArchive(zipOutStream);
             }
         }
 
@@ -132,12 +137,15 @@ namespace FolderCryptLib
                 archive = CreateEmptyArchive(archivename, compressionLevel);
                 SaveIntoArchive(archive, di, cbp, di.FullName);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                errorMessage = e.Message;
+                throw;
             }
             finally
             {
-                CloseArchive(archive);
+                if (archive != null)
+                    CloseArchive(archive);
             }
         }
 
@@ -163,16 +171,19 @@ namespace FolderCryptLib
             {
                 ZipEntry theEntry;
 
-                // GetNextEntry returns null both at the end of the archive and on a ZipException,
-                // so a damaged entry ends the loop quietly.
+                // GetNextEntry returns null both at the end of the archive and on a ZipException;
+                // only the latter leaves an error message, and then the extraction failed.
                 while ( ( theEntry = GetNextEntry( ref s ) ) != null ) 
                 {
+                    ++value;
                     if(cbp != null)
-                        cbp(++value, null); 
+                        cbp(value, null); 
                     string temp = UnzipFile(destinationDir, ref s, theEntry);
                     if (temp == null)
                         ok = false;
                 }
+                if (errorMessage.Length > 0)
+                    ok = false;
                 nrFiles = value;
 
             }
@@ -195,8 +206,9 @@ namespace FolderCryptLib
         }
 
         /// <summary>
-        /// Returns the full path of the written file, or null when the entry would land outside
-        /// directoryName or no file exists afterwards.
+        /// Returns the full path of the written file (its folder for a directory entry), or null
+        /// when the entry would land outside directoryName, is not written or no file exists
+        /// afterwards.
         /// </summary>
         private string UnzipFile(string directoryName, ref ZipInputStream s, ZipEntry theEntry)
         {
@@ -213,20 +225,23 @@ namespace FolderCryptLib
                 return null;
             }
 
-            // On failure the entry is written once more after a busy wait of about 200 ms. The
-            // retry's result is not checked; only File.Exists decides the return value.
-            if (!WriteUnzippedFile(ref s, theEntry, pathname))
+            // When the folder could not be created, nothing has been read from the entry yet, so
+            // it is written once more after a busy wait of about 200 ms. A failed copy has used up
+            // the entry, and the entry fails.
+            bool written = WriteUnzippedFile(ref s, theEntry, pathname);
+            if (!written && !Directory.Exists(pathname))
             {
                 long endtime = System.Environment.TickCount;
                 do
                 {
                 } while (System.Environment.TickCount - endtime < 200);
-                WriteUnzippedFile(ref s, theEntry, pathname);
+                written = WriteUnzippedFile(ref s, theEntry, pathname);
             }
 
+            // A directory entry has no file name; its folder is all there is to write.
             string filename = Path.GetFileName(theEntry.Name);
             string fullpath = Path.Combine(pathname, filename);
-            if (!File.Exists(fullpath))
+            if (!written || (filename.Length > 0 && !File.Exists(fullpath)))
                 fullpath = null;
 
             return fullpath;
@@ -291,9 +306,9 @@ namespace FolderCryptLib
                         break;
                     }
                 }
-                // If no entry matched, theEntry is null here and the NullReferenceException is
-                // caught and logged below.
-                Filer.Log(Strings.S00005 + theEntry.Name);
+                if (theEntry == null)
+                    errorMessage = filepath + ": " + Strings.S00058;
+                Filer.Log(Strings.S00005 + filepath);
 
             }
             catch (Exception e)
@@ -350,7 +365,9 @@ namespace FolderCryptLib
             lock (this)
             {
                 FileStream streamWriter = null;
-                if (fullpath.Length > 0)
+                // A directory entry has no file name: its folder, created above, is the result.
+                rv = entryFilename.Length == 0;
+                if (!rv)
                 {
                     try
                     {

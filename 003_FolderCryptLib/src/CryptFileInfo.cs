@@ -122,8 +122,8 @@ namespace FolderCryptLib
 		}
 		
 		/// <summary>
-		/// Format is algorithm;count;File|Folder[;dir][;level]. The level is written only after a
-		/// directory, so with initialDir "Unknown" a level would be read back as the directory.
+		/// Format is algorithm;count;File|Folder[;dir][;level]. The level is read only after a
+		/// directory, so a directory "Unknown" is written whenever a level follows.
 		/// Example: "X;3;Folder;C:\\data;5".
 		/// </summary>
 		private string ToMetadataString(string algorithm)
@@ -138,7 +138,7 @@ namespace FolderCryptLib
 			descMetadata.Append(nrOfFileDesc);
 			descMetadata.Append(";");
 			descMetadata.Append(FileOrFolderStr);
-			if (initialDir != "Unknown") {
+			if (initialDir != "Unknown" || compression > 0) {
 				descMetadata.Append(";");
 				descMetadata.Append(initialDir);
 			}

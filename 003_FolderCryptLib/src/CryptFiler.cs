@@ -302,11 +302,13 @@ namespace FolderCryptLib
 					string outputFile = Path.Combine(dir, Path.GetFileName(file));
 					try {
 						// File.Move throws if outputFile already exists; that IOException is
-						// logged and the method returns false.
+						// logged, the temp copy removed and the method returns false.
 						File.Move(tempFile, outputFile);
 						success = true;
 					} catch (IOException ex) {
 						Log(ex.Message);
+						errorMsg = ex.Message;
+						File.Delete(tempFile);
 					}
 				} else {
 					errorMsg = Strings.S00061;

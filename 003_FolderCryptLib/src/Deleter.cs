@@ -55,9 +55,9 @@ namespace FolderCryptLib
 				di.Delete();
 			} catch (IOException ex) {
 				try {
-					// A plain Delete fails on a non-empty folder, so a recursive delete is tried
-					// next; subfolders are then removed without being shredded.
-					di.Delete(true);
+					// A plain Delete fails on a non-empty folder. Subfolders are not in a
+					// non-recursive archive, so a recursive delete is tried only without them.
+					di.Delete(di.GetDirectories().Length == 0);
 				} catch {
 					Filer.Log("Cannot delete original folder: " + ex.Message);
 				}
@@ -115,9 +115,10 @@ namespace FolderCryptLib
 				/* Delete subfolders */
 				DirectoryInfo[] dirs = di.GetDirectories();
 				foreach (DirectoryInfo dir in dirs) {
-					// The child results are ignored, so a failure deep in the tree does not mark
-					// this call as failed; only this level's exceptions do.
-					this.DeleteFolderRecurse(dir, cbp);
+					// A failure deep in the tree marks this call as failed too.
+					if (!this.DeleteFolderRecurse(dir, cbp)) {
+						success = false;
+					}
 				}
 				
 				/* Delete files */

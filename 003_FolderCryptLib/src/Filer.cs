@@ -506,6 +506,7 @@ namespace FolderCryptLib
             catch (Exception e)
             {
                 Log(Strings.S00037 + e.Message);
+                this.errorMsg = e.Message;
                 rv = -1;
             }
 
