@@ -91,6 +91,7 @@ namespace CryptFolderLib
 		internal Archiver()
 		{
 			nrFiles = 0;
+			archiveContents = new StringCollection();
 		}
 
 		internal int NumberOfFiles
@@ -185,7 +186,11 @@ namespace CryptFolderLib
 			s.Close();
 		}
 
-		internal bool ExtractFiles(string archivepath, CallBackPoint cbp)
+		/// <summary>
+		/// Entry names are the paths the files had when locked; a relative one is taken from
+		/// folderpath, and an entry that lands outside folderpath stops the extraction.
+		/// </summary>
+		internal bool ExtractFiles(string archivepath, string folderpath, CallBackPoint cbp)
 		{
 			bool retVal = true;
             int count = 0;
@@ -202,8 +207,11 @@ namespace CryptFolderLib
                     while ((theEntry = s.GetNextEntry()) != null)
                     {
                         cbp(count = count + 1);
-                        string directoryName = Path.GetDirectoryName(theEntry.Name);
-                        string fileName = Path.GetFileName(theEntry.Name);
+                        string entryPath = Path.Combine(folderpath, theEntry.Name);
+                        if (!IsInsideFolder(folderpath, entryPath))
+                            throw new IOException(theEntry.Name + ": entry path is outside " + folderpath);
+                        string directoryName = Path.GetDirectoryName(entryPath);
+                        string fileName = Path.GetFileName(entryPath);
 
                         // create directory
                         if (!Directory.Exists(directoryName))
@@ -213,7 +221,7 @@ namespace CryptFolderLib
                         // creates the file
                         if (fileName != String.Empty)
                         {
-                            streamWriter = File.Create(theEntry.Name);
+                            streamWriter = File.Create(entryPath);
 
                             int size = 2048;
                             byte[] data = new byte[2048];
@@ -251,6 +259,12 @@ namespace CryptFolderLib
             }
 			
 			return retVal;
+		}
+
+		private static bool IsInsideFolder(string folder, string path)
+		{
+			string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
 		}
 
 		internal bool ExtractFileFromArchive(string archivepath, string filepath, string extractdir)
@@ -422,6 +436,7 @@ namespace CryptFolderLib
                 row["Path"] = directoryName;
                 dataSet.Tables["Contents"].Rows.Add(row);
             }
+            s.Close();
 
             return dataSet;
         }

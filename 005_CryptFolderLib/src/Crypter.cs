@@ -155,7 +155,7 @@ namespace CryptFolderLib
 
 		public void EncryptData(string inName, string outName, bool isCrypting, CallBackPoint cbp)
 		{
-			if (keys.Key.Length < 1 || keys.Block.Length < 1)
+			if (keys == null || keys.Key.Length < 1 || keys.Block.Length < 1)
 				throw new System.Exception("Keys not generated or null");
 
 			FileStream inFile = new FileStream(inName, FileMode.Open, FileAccess.Read);
@@ -218,7 +218,7 @@ namespace CryptFolderLib
 					readLen += readBytes;
 
 					// call & update progress meter
-					if (cbp != null) cbp((int)readLen / CACHE_SIZE);
+					if (cbp != null) cbp((int)(readLen / CACHE_SIZE));
 				}
 			}
 

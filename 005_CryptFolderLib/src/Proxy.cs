@@ -177,7 +177,7 @@ namespace CryptFolderLib
 			bool retVal = false;
 			if ( File.Exists(tempTarPath) )
 			{
-				retVal = zip.ExtractFiles(tempTarPath, cbp);
+				retVal = zip.ExtractFiles(tempTarPath, new ArchiveInfo(solidPath).FolderPath, cbp);
 				File.Delete(tempTarPath);
 			}
 			else
@@ -233,9 +233,10 @@ namespace CryptFolderLib
 				if (fi.Exists)
 					size = (int)Math.Max(1, fi.Length/1024);
 			}
-			catch
+			catch(System.Exception ex)
 			{
 				size = -1;
+				errorMsg = ex.Message;
 			}
 
 			return size;
