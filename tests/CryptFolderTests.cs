@@ -24,6 +24,8 @@ namespace Tests
             public Window(string archivePath) : base(archivePath) { }
             public void Extract(string archivePath, string dir) { ExtractFiles(archivePath, dir); }
             public void Unlock() { ExtractAll(); }
+            public void OpenArchive(string archivePath) { OpenEncrypted(archivePath); }
+            public void CloseArchive() { CloseEncrypted(); }
         }
 
         private static ArchiveInfo Lock(string folder, string password)
@@ -71,11 +73,76 @@ namespace Tests
                     list.Items.Cast<ListViewItem>().Single(i => i.Text == "c.txt").Selected = true;
                     window.Extract(archive.Name, one);
                     Assert.Equal("gamma in a subfolder", File.ReadAllText(Path.Combine(one, "c.txt")));
+                    File.WriteAllText(Path.Combine(one, "c.txt"), "kept");
+                    Dialogs.Answer<Form>(box => box.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick(), "MessageBoxForm");
+                    window.Extract(archive.Name, one);
+                    Assert.Equal("kept", File.ReadAllText(Path.Combine(one, "c.txt")));
 
                     window.Unlock();
                     Assert.Equal(before, Sandbox.Snapshot(box.Folder));
                     Assert.False(File.Exists(archive.Name));
                 }
+            }
+        }
+
+        [Fact]
+        public void OpeningAnotherArchiveReplacesTheListAndClosingRemovesTheDecryptedCopy()
+        {
+            using (Sandbox box = new Sandbox())
+            using (Sandbox other = new Sandbox())
+            {
+                ArchiveInfo first = Lock(box.Folder, "secret");
+                ArchiveInfo second = Lock(other.Folder, "secret");
+                using (Window window = Open(first.Name, "secret"))
+                {
+                    Dialogs.Answer<OpenArchiveForm>(form =>
+                    {
+                        Dialogs.Get<TextBox>(form, "txtPassword").Text = "secret";
+                        Dialogs.Get<Button>(form, "btnOk").PerformClick();
+                    });
+                    window.OpenArchive(second.Name);
+                    Assert.Equal(3, Dialogs.Get<ListView>(window, "listView").Items.Count);
+                    Assert.Equal(second.Name, Dialogs.Get<TextBox>(window, "txtAddress").Text);
+
+                    window.CloseArchive();
+                    Assert.False(File.Exists(new Proxy().TempDirPath(second.Name)));
+                }
+            }
+        }
+
+        [Fact]
+        public void AFailedRestoreKeepsTheArchiveAndNoEntryLeavesItsFolder()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                ArchiveInfo archive = Lock(box.Folder, "secret");
+                string temp = new Proxy().TempDirPath(archive.Name);
+                string outside = Path.Combine(box.Root, "outside.txt");
+                Action<string> zipOf = name =>
+                {
+                    using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(temp)))
+                    {
+                        zip.NameTransform = null;
+                        zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name));
+                        zip.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    }
+                };
+                using (Window window = Open(archive.Name, "secret"))
+                {
+                    zipOf(outside);
+                    string seen = null;
+                    Dialogs.CloseMessage(text => seen = text);
+                    window.Unlock();
+                    Assert.StartsWith("Cannot restore", seen);
+                    Assert.False(File.Exists(outside));
+                    Assert.True(File.Exists(archive.Name));
+                }
+
+                zipOf("root.txt");
+                Assert.Single(new ArchiveViewer(temp).FillDataSet(temp).Tables["Contents"].Rows);
+                using (File.Open(temp, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+                Assert.True(new Proxy().ExtractFromSolidArchive(archive.Name, p => { }));
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(box.Folder, "root.txt")));
             }
         }
 

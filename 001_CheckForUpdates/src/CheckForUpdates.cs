@@ -9,6 +9,7 @@ namespace CheckForUpdates
 			CheckUpdatesForm winCheckUpdate = new CheckUpdatesForm(appInfo);
 			// Blocks until closed; parent owns the dialog and stays disabled meanwhile.
 			winCheckUpdate.ShowDialog(parent);
+			winCheckUpdate.Dispose();
 		}
 	}
 }

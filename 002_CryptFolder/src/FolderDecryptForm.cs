@@ -542,8 +542,8 @@ namespace CryptFolder
 
 		private void menuItem1_Click(object sender, System.EventArgs e)
 		{
-			// The form is disposed before Exit so the window closes at once.
-			base.Dispose();
+			// The form is closed before Exit so that its Closing handler removes the decrypted temp.
+			Close();
 			Application.Exit();
 		}
 
@@ -618,7 +618,7 @@ namespace CryptFolder
 
 		/// <summary>
 		/// Decryption leaves a temp file named after the open archive; it is removed when the form
-		/// closes. Nothing is removed if no archive is open.
+		/// closes or the archive is closed. Nothing is removed if no archive is open.
 		/// </summary>
 		private void FolderDecryptForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
@@ -648,6 +648,7 @@ namespace CryptFolder
                         new FolderEncryptForm(folderBrowserDialog.SelectedPath);
                     if (dlgCreate.ShowDialog(this) == DialogResult.OK)
                     {
+                        CloseEncrypted();
                         openArchive = dlgCreate.Archive;
                         this.Cursor = Cursors.WaitCursor;
                         txtAddress.Text = openArchive.Name;
@@ -707,6 +708,7 @@ namespace CryptFolder
                 ArchiveInfo archive = GetArchiveInfo(archivePath);
                 if (archive != null)
                 {
+                    CloseEncrypted();
                     this.Cursor = Cursors.WaitCursor;
                     this.listView.Enabled = false;
                     this.listView.Cursor = Cursors.WaitCursor;
@@ -762,8 +764,8 @@ namespace CryptFolder
 
         /// <summary>
         /// Restores the whole folder from the open archive. If the target folder exists the user
-        /// must confirm the overwrite; after the restore dialog closes the archive file itself is
-        /// deleted and the view is closed.
+        /// must confirm the overwrite; after a successful restore the archive file itself is
+        /// deleted, and the view is closed.
         /// </summary>
         protected void ExtractAll()
         {
@@ -789,10 +791,11 @@ namespace CryptFolder
                             // restore encrpted folder
                             statusBar.Text = "Restoring encrypted folder...";
                             RestoringForm dlgRestore = new RestoringForm(openArchive);
-                            dlgRestore.ShowDialog(this);
+                            DialogResult restored = dlgRestore.ShowDialog(this);
                             statusBar.Text = "Ready.";
-                            // delete archive
-                            File.Delete(openArchive.Name);
+                            // delete archive once the folder is restored
+                            if (restored == DialogResult.OK)
+                                File.Delete(openArchive.Name);
                             CloseEncrypted();
                             toolBar.Buttons[1].Enabled = true;
                             toolBar.Buttons[2].Enabled = true;
@@ -816,8 +819,8 @@ namespace CryptFolder
         }
 
         /// <summary>
-        /// Clears the list only when an archive path is shown; ResetFormControls runs in every case
-        /// to re-enable the buttons and drop openArchive.
+        /// Clears the list and removes the decrypted temp only when an archive path is shown;
+        /// ResetFormControls runs in every case to re-enable the buttons and drop openArchive.
         /// </summary>
         protected void CloseEncrypted()
         {
@@ -826,6 +829,7 @@ namespace CryptFolder
                 txtAddress.Text = "";
                 listView.Clear();
                 InitListView();
+                FolderDecryptForm_Closing(this, null);
                 openArchive = null;
             }
             ResetFormControls();
@@ -865,7 +869,7 @@ namespace CryptFolder
                             decrypt = false;
                         }
                     }
-                    if (proxy.ExtractFileFromSolidArchive(pathIn, archivepath, path) == false)
+                    if (decrypt && proxy.ExtractFileFromSolidArchive(pathIn, archivepath, path) == false)
                     {
                         //only when exits
                         if (decrypt)
