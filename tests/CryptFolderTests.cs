@@ -43,13 +43,18 @@ namespace Tests
             }
         }
 
-        private static Window Open(string archivePath, string password)
+        private static void AnswerPassword(string password)
         {
             Dialogs.Answer<OpenArchiveForm>(form =>
             {
                 Dialogs.Get<TextBox>(form, "txtPassword").Text = password;
                 Dialogs.Get<Button>(form, "btnOk").PerformClick();
             });
+        }
+
+        private static Window Open(string archivePath, string password)
+        {
+            AnswerPassword(password);
             return new Window(archivePath);
         }
 
@@ -95,11 +100,7 @@ namespace Tests
                 ArchiveInfo second = Lock(other.Folder, "secret");
                 using (Window window = Open(first.Name, "secret"))
                 {
-                    Dialogs.Answer<OpenArchiveForm>(form =>
-                    {
-                        Dialogs.Get<TextBox>(form, "txtPassword").Text = "secret";
-                        Dialogs.Get<Button>(form, "btnOk").PerformClick();
-                    });
+                    AnswerPassword("secret");
                     window.OpenArchive(second.Name);
                     Assert.Equal(3, Dialogs.Get<ListView>(window, "listView").Items.Count);
                     Assert.Equal(second.Name, Dialogs.Get<TextBox>(window, "txtAddress").Text);

@@ -11,13 +11,22 @@ namespace Tests
 {
     public class FolderCryptLibTests
     {
-        private static ArchiveInfo Lock(CryptFiler filer, Sandbox box, string password)
+        /// <summary>
+        /// The sandbox folder to be locked with AES, its originals deleted, without subfolders.
+        /// </summary>
+        private static ArchiveInfo ToLock(Sandbox box, string password)
         {
             ArchiveInfo archive = new ArchiveInfo(box.Root, box.Folder, true);
             archive.Password = password;
             archive.Metadata.Algorithm = StreamAlgorithmFactory.Create("AES");
-            archive.Recurse = true;
             archive.DeleteOriginal = true;
+            return archive;
+        }
+
+        private static ArchiveInfo Lock(CryptFiler filer, Sandbox box, string password)
+        {
+            ArchiveInfo archive = ToLock(box, password);
+            archive.Recurse = true;
             Assert.True(filer.EncryptFolder(archive, null), filer.ErrorMessage);
             return archive;
         }
@@ -128,7 +137,6 @@ namespace Tests
                     zip.PutNextEntry(new ZipEntry("../escaped.txt"));
                     zip.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 }
-                archive.TempFilename = archive.FullName;
                 Assert.False(filer.ExtractFromSolidArchive(archive, null));
                 Assert.False(File.Exists(Path.Combine(box.Root, "escaped.txt")));
             }
@@ -145,11 +153,8 @@ namespace Tests
                     foreach (bool recurse in new[] { true, false })
                     {
                         CryptFiler filer = CryptFilerFactory.CreateFiler();
-                        ArchiveInfo archive = new ArchiveInfo(box.Root, box.Folder, true);
-                        archive.Password = "secret pass";
-                        archive.Metadata.Algorithm = StreamAlgorithmFactory.Create("AES");
+                        ArchiveInfo archive = ToLock(box, "secret pass");
                         archive.Recurse = recurse;
-                        archive.DeleteOriginal = true;
                         Assert.False(filer.EncryptFolder(archive, null));
                         Assert.NotEmpty(filer.ErrorMessage);
                     }
@@ -165,11 +170,8 @@ namespace Tests
             {
                 string[] before = Sandbox.Snapshot(box.Folder);
                 CryptFiler filer = CryptFilerFactory.CreateFiler();
-                ArchiveInfo archive = new ArchiveInfo(box.Root, box.Folder, true);
-                archive.Password = "secret pass";
-                archive.Metadata.Algorithm = StreamAlgorithmFactory.Create("AES");
+                ArchiveInfo archive = ToLock(box, "secret pass");
                 archive.Shredding = AvailableShred.Ruthless;
-                archive.DeleteOriginal = true;
                 Assert.True(filer.EncryptFolder(archive, null), filer.ErrorMessage);
                 Assert.Equal(new[] { "/sub/c.txt=" + Convert.ToBase64String(File.ReadAllBytes(Path.Combine(box.Folder, "sub", "c.txt"))) },
                     Sandbox.Snapshot(box.Folder));
@@ -202,21 +204,18 @@ namespace Tests
                 };
 
                 zipOf(new[] { "dir/", "dir/d.txt" });
-                archive.TempFilename = archive.FullName;
                 Assert.True(filer.ExtractFromSolidArchive(archive, null), filer.ErrorMessage);
                 Assert.Equal("data of dir/d.txt", File.ReadAllText(Path.Combine(box.Root, "made", "dir", "d.txt")));
 
                 byte[] bytes = zipOf(new[] { "e.txt", "f.txt" });
                 bytes[System.Text.Encoding.ASCII.GetString(bytes).IndexOf("data of e.txt")]++;
                 File.WriteAllBytes(temp, bytes);
-                archive.TempFilename = archive.FullName;
                 Assert.False(filer.ExtractFromSolidArchive(archive, null));
 
                 bytes = zipOf(new[] { "e.txt", "f.txt" });
                 int second = Enumerable.Range(1, bytes.Length - 4).First(i => bytes[i] == 'P' && bytes[i + 1] == 'K' && bytes[i + 2] == 3);
                 bytes[second + 6] ^= 0xFF;
                 File.WriteAllBytes(temp, bytes);
-                archive.TempFilename = archive.FullName;
                 Assert.False(filer.ExtractFromSolidArchive(archive, null));
             }
         }
