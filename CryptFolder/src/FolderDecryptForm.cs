@@ -264,7 +264,7 @@ namespace CryptFolder
 			// 
 			this.menuFileExit.Index = 5;
 			this.menuFileExit.Text = "E&xit";
-			this.menuFileExit.Click += new System.EventHandler(this.menuItem1_Click);
+			this.menuFileExit.Click += new System.EventHandler(this.menuFileExit_Click);
 			// 
 			// menuView
 			// 
@@ -499,18 +499,18 @@ namespace CryptFolder
 				else
 				{
 					// open encrypted which passed via Explorer or accosiated file
-					string arhivePath = args[0];
+					string archivePath = args[0];
 					// check existing and open
-                    if (File.Exists(arhivePath))
+                    if (File.Exists(archivePath))
 					{
 						FolderDecryptForm frmDecrypt = 
-                            new FolderDecryptForm(arhivePath);
+                            new FolderDecryptForm(archivePath);
 						Application.Run(frmDecrypt);
 					}
 					else
 					{
 						MessageBox.Show(null, 
-                            arhivePath + " does not exist.", 
+                            archivePath + " does not exist.", 
                             "Folder Crypt Standard Edition", 
                             MessageBoxButtons.OK, 
                             MessageBoxIcon.Warning);
@@ -540,7 +540,7 @@ namespace CryptFolder
 			CloseEncrypted();
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuFileExit_Click(object sender, System.EventArgs e)
 		{
 			// The form is closed before Exit so that its Closing handler removes the decrypted temp.
 			Close();
@@ -625,10 +625,10 @@ namespace CryptFolder
 			if (openArchive != null)
 			{
 				Proxy proxy = new Proxy();
-				string appExePath = proxy.TempDirPath(openArchive.Name);
-                if (File.Exists(appExePath))
+				string tempPath = proxy.TempDirPath(openArchive.Name);
+                if (File.Exists(tempPath))
                 {
-                    File.Delete(appExePath);
+                    File.Delete(tempPath);
                 }
 			}
 		}
@@ -653,7 +653,7 @@ namespace CryptFolder
                         this.Cursor = Cursors.WaitCursor;
                         txtAddress.Text = openArchive.Name;
                         // decrypt and read content
-                        if (ViewEncrypterFolder(openArchive) > 0)
+                        if (ViewEncryptedFolder(openArchive) > 0)
                         {
                             statusBar.Text = "Ready.";
                             // Buttons[0] is a separator, so Buttons[1] is Lock and Buttons[2] is
@@ -716,7 +716,7 @@ namespace CryptFolder
                     txtAddress.Text = archive.Name;
                     openArchive = archive;
                     // decrypt and read content
-                    openArchive.Files = ViewEncrypterFolder(archive);
+                    openArchive.Files = ViewEncryptedFolder(archive);
                     
                     statusBar.Text = "Ready.";
                     if (openArchive.Files > 0)
@@ -934,7 +934,7 @@ namespace CryptFolder
         /// number of entries listed, or -1 when decryption gives no temp path. The progress bar is
         /// left visible on the -1 path and is hidden by the caller's ResetFormControls.
         /// </summary>
-        protected int ViewEncrypterFolder(ArchiveInfo archive)
+        protected int ViewEncryptedFolder(ArchiveInfo archive)
         {
             Proxy proxy = new Proxy();
             // show hide progress bar
