@@ -107,8 +107,7 @@ namespace CryptFolderLib
 		internal ZipOutputStream CreateEmptyArchive(string archivename, int compressionLevel)
 		{
 			nrFiles = 0;
-			ZipOutputStream retVal = null;
-			retVal = new ZipOutputStream(File.Create(archivename));
+			ZipOutputStream retVal = new ZipOutputStream(File.Create(archivename));
 			retVal.NameTransform = null;
 			retVal.SetLevel(compressionLevel);
 			return retVal;

@@ -118,13 +118,11 @@ namespace CryptFolderLib
             string folderpathname = archive.FolderPath;
             string solidArchivePath = archive.Name;
 
-			string passwd = archive.Password;
 			int allfiles = CreateSolidArchive(folderpathname, cbp, recurseSubdirs);
 
 			if (allfiles > 0)
 			{
-                int processed = zip.NumberOfFiles;
-				archive.Files = processed;
+				archive.Files = zip.NumberOfFiles;
                 cbp(-allfiles);     //tells: setup for new encryption...
 
 				if (EncryptSolidArchive(archive, cbp))
@@ -172,13 +170,13 @@ namespace CryptFolderLib
 
 		public bool ExtractFromSolidArchive(string solidPath, CallBackPoint cbp)
 		{
-			string tempTarPath = TempDirPath(solidPath);
+			string tempArchivePath = TempDirPath(solidPath);
 
 			bool retVal = false;
-			if ( File.Exists(tempTarPath) )
+			if ( File.Exists(tempArchivePath) )
 			{
-				retVal = zip.ExtractFiles(tempTarPath, new ArchiveInfo(solidPath).FolderPath, cbp);
-				File.Delete(tempTarPath);
+				retVal = zip.ExtractFiles(tempArchivePath, new ArchiveInfo(solidPath).FolderPath, cbp);
+				File.Delete(tempArchivePath);
 			}
 			else
 			{
@@ -193,10 +191,10 @@ namespace CryptFolderLib
         {
             bool retVal = false;
 
-            string tempTarPath = TempDirPath(sourceArchive);
+            string tempArchivePath = TempDirPath(sourceArchive);
 
-            if (File.Exists(tempTarPath))
-                retVal = zip.ExtractFileFromArchive(tempTarPath, file, dir);
+            if (File.Exists(tempArchivePath))
+                retVal = zip.ExtractFileFromArchive(tempArchivePath, file, dir);
             else
             {
                 retVal = false;
@@ -258,11 +256,11 @@ namespace CryptFolderLib
 
 			try
 			{
-				string algoCacheName = TempDirPath(encryptedPath);
+				string tempArchivePath = TempDirPath(encryptedPath);
 
 				Crypter c = new Crypter(method);
 				c.GenerateKeys(password);
-				c.EncryptData(encryptedPath, algoCacheName, false, cbp);
+				c.EncryptData(encryptedPath, tempArchivePath, false, cbp);
 			}
 			catch
 			{
