@@ -22,9 +22,7 @@ namespace FolderCryptLib
 
         public ZipEntry[] GetArchiveEntries()
         {
-            ZipEntry[] rv = new ZipEntry[entries.Count];
-            rv = entries.ToArray();
-            return rv;
+            return entries.ToArray();
         }
 
         public int Count

@@ -231,10 +231,10 @@ namespace FolderCryptLib
             bool written = WriteUnzippedFile(ref s, theEntry, pathname);
             if (!written && !Directory.Exists(pathname))
             {
-                long endtime = System.Environment.TickCount;
+                long starttime = System.Environment.TickCount;
                 do
                 {
-                } while (System.Environment.TickCount - endtime < 200);
+                } while (System.Environment.TickCount - starttime < 200);
                 written = WriteUnzippedFile(ref s, theEntry, pathname);
             }
 
@@ -344,11 +344,10 @@ namespace FolderCryptLib
         /// Writes the current entry's data into directory using only the entry's file name, so the
         /// folder part of the name must already be in directory.
         /// </summary>
-        internal bool WriteUnzippedFile(ref ZipInputStream s, ZipEntry entry, string directory)
+        internal bool WriteUnzippedFile(ref ZipInputStream s, ZipEntry entry, string directoryName)
         {
             bool rv = false;
 
-            string directoryName = directory;
             string entryFilename = Path.GetFileName(entry.Name);
 
             if (!Directory.Exists(directoryName))
@@ -440,9 +439,7 @@ namespace FolderCryptLib
         private ZipOutputStream CreateEmptyArchive(string archivename, int compressionLevel)
         {
             nrFiles = 0;
-            ZipOutputStream zipOutStream = null;
-
-            zipOutStream = new ZipOutputStream(File.Create(archivename));
+            ZipOutputStream zipOutStream = new ZipOutputStream(File.Create(archivename));
             zipOutStream.SetLevel(compressionLevel);
 
             string dirname = Path.GetFileNameWithoutExtension(archivename);

@@ -130,10 +130,9 @@ namespace FolderCryptLib
 		{
 			StringBuilder descMetadata = new StringBuilder();
 				
-			string algorithmDesc = algorithm;
 			string nrOfFileDesc = Convert.ToString(numberOfFiles);
 				
-			descMetadata.Append(algorithmDesc);
+			descMetadata.Append(algorithm);
 			descMetadata.Append(";");
 			descMetadata.Append(nrOfFileDesc);
 			descMetadata.Append(";");

@@ -18,11 +18,7 @@ namespace FolderCryptLib
         /// </summary>
         private static CryptFiler CreateFilerPrivate(IFormWithStatusBar parent)
         {
-            CryptFiler cf = null;
-            Options ro = Config.RegistryOptions;
-            cf = new MetadataCryptFiler(ro.AreMetadataEnabled, parent);
-
-            return cf;
+            return new MetadataCryptFiler(Config.RegistryOptions.AreMetadataEnabled, parent);
         }
     }
 }
