@@ -304,9 +304,8 @@ namespace CryptFolderLib
 			return retVal;
 		}
 
-		internal void WriteUnzippedFile(ref ZipInputStream s, ZipEntry entry, string directory)
+		internal void WriteUnzippedFile(ref ZipInputStream s, ZipEntry entry, string directoryName)
 		{
-			string directoryName = directory;
 			string fileName      = Path.GetFileName(entry.Name);
                 
 			if ( ! Directory.Exists(directoryName))
